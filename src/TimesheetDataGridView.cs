@@ -237,8 +237,14 @@ namespace Leap.Timesheet.Grid
         private bool HasPaintingError(Control control)
         {
             // Reads an internal Control state flag through reflection; the flag value is passed as
-            // given. The ReflectionPermission demand means a caller without member-access
-            // permission gets a security exception here, before any state is read.
+            // given. Where the runtime's Control has no internal GetState (as under Mono), there is
+            // no such flag to read, so no painting error is reported. The ReflectionPermission
+            // demand means a caller without member-access permission gets a security exception
+            // here, before any state is read.
+            if (typeof(Control).GetMethod("GetState", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(int) }, null) == null)
+            {
+                return false;
+            }
             return (bool)typeof(Control).InvokeMember("GetState", BindingFlags.InvokeMethod | BindingFlags.NonPublic | BindingFlags.Instance, null, control, new object[] { 0x400000 });
         }
 
