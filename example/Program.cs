@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Windows.Forms;
 using Leap.Timesheet.Grid;
 
@@ -18,7 +19,7 @@ namespace Leap.Timesheet.Example
 
             Form form = new Form();
             form.Text = "Timesheet";
-            form.ClientSize = new System.Drawing.Size(400, 200);
+            form.ClientSize = new Size(400, 200);
             Button saveButton = new Button();
             saveButton.Text = "Save";
             saveButton.Dock = DockStyle.Bottom;
