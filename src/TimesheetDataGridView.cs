@@ -123,7 +123,8 @@ namespace Leap.Timesheet.Grid
         protected override bool ProcessDialogKey(Keys keyData)
         {
             // Removes the modifier bits so that Shift+Tab and Ctrl+Enter match the same cases as
-            // plain Tab and Enter. The full keyData is still passed on to the base handlers.
+            // plain Tab and Enter, save that Shift+Tab on the last cell moves back as usual. The
+            // full keyData is still passed on to the base handlers.
             Keys key = (keyData & Keys.KeyCode);
             if (key == Keys.Enter)
             {
@@ -135,7 +136,7 @@ namespace Leap.Timesheet.Grid
             {
                 // When there is no current cell, CurrentCellAddress is (-1, -1). This test is then
                 // false unless both ColumnCount and RowCount are zero.
-                if (CurrentCellAddress.X == (ColumnCount - 1) && CurrentCellAddress.Y == (RowCount - 1))
+                if ((keyData & Keys.Shift) == 0 && CurrentCellAddress.X == (ColumnCount - 1) && CurrentCellAddress.Y == (RowCount - 1))
                 {
                     OnLastCellTabOff();
                     return true;

@@ -69,6 +69,9 @@ namespace Leap.Timesheet.Grid.Tests
                 Assert.True(Press(grid, "ProcessDialogKey", Keys.Tab));
                 Assert.Equal(1, raised);
                 Assert.Equal(new Point(2, 1), grid.CurrentCellAddress);
+                Press(grid, "ProcessDialogKey", Keys.Shift | Keys.Tab);
+                Assert.Equal(1, raised);
+                Assert.Equal(new Point(1, 1), grid.CurrentCellAddress);
 
                 grid.Rows.Clear();
                 Assert.True(Press(grid, "ProcessDialogKey", Keys.Tab));
