@@ -13,7 +13,7 @@ namespace Leap.Timesheet.Grid
         /// <summary>
         /// Public field that any caller can replace or set to null.
         /// </summary>
-        public TimesheetDataGridView.DelTabAgain CheckTabAgain = null;
+        public DelTabAgain CheckTabAgain = null;
         public delegate bool DelTabAgain(int iCurrentColumnIndex);
 
 
