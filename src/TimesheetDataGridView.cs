@@ -25,6 +25,11 @@ namespace Leap.Timesheet.Grid
         /// stays until it is replaced.
         /// </summary>
         private static TimesheetDataGridView m_CurrentGridView = null;
+        /// <summary>
+        /// Whether the runtime's Control has the internal GetState that HasPaintingError reads; it
+        /// has none under Mono. Looked up once rather than on every paint.
+        /// </summary>
+        private static readonly bool m_ControlHasGetState = typeof(Control).GetMethod("GetState", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(int) }, null) != null;
         #endregion
 
         #region Properties
@@ -242,7 +247,7 @@ namespace Leap.Timesheet.Grid
             // no such flag to read, so no painting error is reported. The ReflectionPermission
             // demand means a caller without member-access permission gets a security exception
             // here, before any state is read.
-            if (typeof(Control).GetMethod("GetState", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(int) }, null) == null)
+            if (!m_ControlHasGetState)
             {
                 return false;
             }
